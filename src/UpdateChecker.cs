@@ -84,6 +84,7 @@ namespace Activation
                         // hex, while expectedHash was lowercased.
                         if (!string.Equals(BitConverter.ToString(sha256.ComputeHash(stream)).Replace(StringTable.ReadText46(), StringTable.ReadText32()), expectedHash, StringComparison.OrdinalIgnoreCase))
                         {
+                            stream.Dispose();
                             File.Delete(downloadPath);
                             throw new InvalidOperationException(StringTable.ReadText128());
                         }
@@ -119,7 +120,8 @@ namespace Activation
                 StringTable.ReadText134() + processId + StringTable.ReadText135() + processId + StringTable.ReadText136() +
                 otherPath + StringTable.ReadText137() + downloadPath + StringTable.ReadText138() + otherPath + StringTable.ReadText139() + exePath + StringTable.ReadText140() + otherPath +
                 StringTable.ReadText141() + exePath + StringTable.ReadText142() + otherPath + StringTable.ReadText143();
-            File.WriteAllText(scriptPath, script, Encoding.ASCII);
+            // The console reads the script in the OEM code page, so the paths are written in it.
+            File.WriteAllText(scriptPath, script, Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
             var startInfo = new ProcessStartInfo();
             startInfo.FileName = scriptPath;
             startInfo.WorkingDirectory = updateDir;
