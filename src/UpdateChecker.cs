@@ -32,8 +32,7 @@ namespace Activation
                     {
                         throw new InvalidOperationException(StringTable.ReadText115());
                     }
-                    string json = response.Body;
-                    var root = serializer.DeserializeObject(json) as Dictionary<string, object>;
+                    var root = serializer.DeserializeObject(response.Body) as Dictionary<string, object>;
                     // The indexer throws when the update key is absent, which ends in the error
                     // dialog. A null value means no update and returns true.
                     var update = root == null ? null : root[StringTable.ReadText116()] as Dictionary<string, object>;
